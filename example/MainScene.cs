@@ -38,6 +38,7 @@ public static class MainScene
 
 		// Prefabs stay under an inactive holder, so only their clones come alive.
 		GameObject prefabs = Root("Prefabs");
+		roots.Remove(prefabs);
 		GameObject guiAnim = Child(prefabs, "GUIAnimSystem", typeof(GUIAnimSystem));
 		FastPoolManager.CreatePool(9998, Child(prefabs, "Floor", typeof(Renderer)));
 		GameObject points = Child(prefabs, "Points", typeof(TextMesh));

@@ -1619,7 +1619,22 @@ public class GameController : MonoBehaviour {
                 theme2.gameObject.SetActive(false);
                 theme3.gameObject.SetActive(true);
                 currentTileSet = modernTilePrefabs;
-            }          
+            }
+            else if (currentSet == 300)
+            {
+                theme4.gameObject.SetActive(true);
+                currentTileSet = farmTilePrefabs;
+            }
+            else if (currentSet == 400)
+            {
+                theme5.gameObject.SetActive(true);
+                currentTileSet = twentyFirstPrefabs;
+            }
+            else if (currentSet == 500)
+            {
+                theme6.gameObject.SetActive(true);
+                currentTileSet = ageOfEmprePrefabs;
+            }
 
             activeTiles = 0;
             int[] map = ES2.LoadArray<int>(mapPath); 

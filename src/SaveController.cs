@@ -53,9 +53,9 @@ public class SaveController : MonoBehaviour
         for(int i = 0; i < buildings.Length; i++)
         {
             startIndex = GetStartIndex(i);
-            // A stored value of n whitens n images from the set's start, e.g. 3 for set 1 lights
-            // 29, 30 and 31. A stored -1 or 0 lights none.
-            for(int j = 0; j < buildings[i]; j++)
+            // A stored value of n whitens images start+0 to start+n, as Unlocked lit them, e.g. 3
+            // for set 1 lights 29 to 32. A stored -1 lights none.
+            for(int j = 0; j <= buildings[i]; j++)
             {
                 images[startIndex + j].color = Color.white;
             }
