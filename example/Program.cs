@@ -82,7 +82,9 @@ public static class Program
 		}
 		object[] args = method.GetParameters().Select((p, i) => i + 1 < words.Length
 			? Convert.ChangeType(words[i + 1], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
-		method.Invoke(target, args);
+		// An error in a button's method is logged and the game goes on, as in Unity.
+		try { method.Invoke(target, args); }
+		catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
 	}
 
 	// The Benchmark03 scene: a camera, a font and the script; prints the labels after one frame.
