@@ -57,7 +57,7 @@ public static class MainScene
 
 		GameObject ui = Root("Canvas");
 		GameObject title = Shown(ui, "Title");
-		GameObject population = Counter(ui, "Population");
+		Counter(ui, "Population");
 		Counter(ui, "Best");
 		GameObject gameOver = Shown(ui, "GameOverPanel", typeof(Button));
 		Child(gameOver, "Label");
@@ -111,7 +111,8 @@ public static class MainScene
 		Set(gc, "music", Child(audio, "music", typeof(InMusicGroup)).GetComponent<InMusicGroup>());
 		Set(gc, "thunderTutorial", Shown(ui, "ThunderTutorialPanel"));
 		Set(gc, "soundImage", soundButton.GetComponent<Image>());
-		Set(gc, "restartPanel", Shown(ui, "RestartPanel"));
+		GameObject restartPanel = Shown(ui, "RestartPanel");
+		Set(gc, "restartPanel", restartPanel);
 		Set(gc, "quitPanel", Shown(ui, "QuitPanel"));
 		Set(gc, "guianimPref", guiAnim);
 		controller.GetComponent<ScoreController>().gameOver = gameOver;
@@ -126,7 +127,7 @@ public static class MainScene
 		ads.admobInterstitial = ads.ios_admobInterstitial = "interstitial-unit";
 
 		// What the game shows only when it asks for it starts hidden.
-		foreach (GameObject go in labels.Select(l => l.gameObject).Concat(new[] { gameOver, thunderButton, bubble, gc.tutorial, gc.rain, gc.snow, thunder, (GameObject)Get(gc, "restartPanel") }))
+		foreach (GameObject go in labels.Select(l => l.gameObject).Concat(new[] { gameOver, thunderButton, bubble, gc.tutorial, gc.rain, gc.snow, thunder, restartPanel }))
 			go.SetActive(false);
 		Player.Load(roots.ToArray());
 		return gc;

@@ -28,7 +28,6 @@ namespace UnityEngine.Purchasing
 	public interface IStoreController
 	{
 		ProductCollection products { get; }
-		void InitiatePurchase(Product product);
 		void InitiatePurchase(string productId);
 	}
 
@@ -43,8 +42,7 @@ namespace UnityEngine.Purchasing
 	public class ProductDefinition
 	{
 		public string id { get; }
-		public ProductType type { get; }
-		public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+		public ProductDefinition(string id) { this.id = id; }
 	}
 
 	public class ProductMetadata
@@ -89,7 +87,7 @@ namespace UnityEngine.Purchasing
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			definitions.Add(new ProductDefinition(id, type));
+			definitions.Add(new ProductDefinition(id));
 			return this;
 		}
 	}
@@ -127,11 +125,6 @@ namespace UnityEngine.Purchasing
 					Debug.Log("[store] unknown product " + productId);
 					return;
 				}
-				InitiatePurchase(product);
-			}
-
-			public void InitiatePurchase(Product product)
-			{
 				if (!StoreStandIn.Paid)
 				{
 					Debug.Log("[store] purchase " + product.definition.id + " declined (unpaid)");
