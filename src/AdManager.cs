@@ -82,6 +82,7 @@ public class AdManager : MonoBehaviour
 			if (bannerAd != null) {
 				bannerAd.Hide ();
 				bannerAd.Destroy ();
+				bannerAd = null;
 			}
 		}
 
@@ -99,7 +100,7 @@ public class AdManager : MonoBehaviour
 
 	void InitAdmob(bool banner, bool interstitial) {
 		if (hasAds == false) return;
-		if( interstitial && admobInterstitial != string.Empty)
+		if( interstitial && (Application.platform == RuntimePlatform.Android ? admobInterstitial : ios_admobInterstitial) != string.Empty)
 		{
 			hasAdmobInterstitial = true;
 			if (Application.platform == RuntimePlatform.Android) {
@@ -110,7 +111,7 @@ public class AdManager : MonoBehaviour
 			// Called when an ad request has successfully loaded.
 			interstitialAd.OnAdLoaded += HandleAdLoaded;
 		}
-		if( banner && admobBanner != string.Empty)
+		if( banner && (Application.platform == RuntimePlatform.Android ? admobBanner : ios_admobBanner) != string.Empty)
 		{
 			// The title stays hidden while a banner is up and reappears whenever the banner is
 			// hidden.
@@ -151,6 +152,7 @@ public class AdManager : MonoBehaviour
 				showChance = int.Parse (data [4]);
 			}
 		}
+		hs_get.Dispose ();
 	}
 
 	public void ShowAd() {

@@ -1622,16 +1622,25 @@ public class GameController : MonoBehaviour {
             }
             else if (currentSet == 300)
             {
+                theme1.gameObject.SetActive(false);
+                theme2.gameObject.SetActive(false);
+                theme3.gameObject.SetActive(false);
                 theme4.gameObject.SetActive(true);
                 currentTileSet = farmTilePrefabs;
             }
             else if (currentSet == 400)
             {
+                theme1.gameObject.SetActive(false);
+                theme2.gameObject.SetActive(false);
+                theme3.gameObject.SetActive(false);
                 theme5.gameObject.SetActive(true);
                 currentTileSet = twentyFirstPrefabs;
             }
             else if (currentSet == 500)
             {
+                theme1.gameObject.SetActive(false);
+                theme2.gameObject.SetActive(false);
+                theme3.gameObject.SetActive(false);
                 theme6.gameObject.SetActive(true);
                 currentTileSet = ageOfEmprePrefabs;
             }

@@ -54,8 +54,9 @@ public class SaveController : MonoBehaviour
         {
             startIndex = GetStartIndex(i);
             // A stored value of n whitens images start+0 to start+n, as Unlocked lit them, e.g. 3
-            // for set 1 lights 29 to 32. A stored -1 lights none.
-            for(int j = 0; j <= buildings[i]; j++)
+            // for set 1 lights 29 to 32. A stored -1 lights none, and levels past the last image
+            // light nothing.
+            for(int j = 0; j <= buildings[i] && startIndex + j < images.Length; j++)
             {
                 images[startIndex + j].color = Color.white;
             }

@@ -53,15 +53,15 @@ public class SwipeScript : MonoBehaviour
                             float y = touch.position.x - fingerStartPos.x;
                             float angle = 180 / Mathf.PI * Mathf.Atan2(y, x);
                             angle = (360 + angle - 45) % 360;
-                            if ((angle >=310 && angle < 360) || (angle >= 0 && angle < 40)) {
+                            if ((angle >=315 && angle < 360) || (angle >= 0 && angle < 45)) {
                                 gc.MoveTilesUp();
                                     
                             }
-                            else if (angle >= 40 && angle < 130) {
+                            else if (angle >= 45 && angle < 135) {
                                 gc.MoveTilesRight();
                                    
                             }
-                            else if (angle >= 130 && angle < 220) 
+                            else if (angle >= 135 && angle < 225) 
                             {
                                 gc.MoveTilesDown();
                                    

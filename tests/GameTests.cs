@@ -19,6 +19,7 @@ public class GameTests : IDisposable
 {
 	readonly StringWriter log = new StringWriter();
 	readonly TextWriter console = Console.Out;
+	readonly TextWriter errors = Console.Error;
 
 	public GameTests()
 	{
@@ -30,17 +31,20 @@ public class GameTests : IDisposable
 		StoreStandIn.Reset();
 		typeof(AdManager).GetField("hasAds", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 		Console.SetOut(log);
+		Console.SetError(log);
 	}
 
 	public void Dispose()
 	{
 		Console.SetOut(console);
+		Console.SetError(errors);
 		Player.Reset();
 	}
 
-	static GameController Start()
+	static GameController Start(Action before = null)
 	{
 		GameController gc = MainScene.Build();
+		before?.Invoke();
 		Program.Run(1f);
 		// The ad settings request ends before the player acts.
 		while (Player.Waiting) Program.Run(0.1f);
@@ -131,6 +135,9 @@ public class GameTests : IDisposable
 		Start();
 		Do("swipe -100 100");
 		Assert.StartsWith("1", Row(0));
+		// A rightward swipe just above the horizontal is nearer the up-right axis: grid up.
+		Do("swipe 100 5");
+		Assert.DoesNotContain("1", Row(0));
 	}
 
 	[Fact]
@@ -225,7 +232,10 @@ public class GameTests : IDisposable
 	public void NewHighestLevelLightsItsBuildingAndSurvivesARestart()
 	{
 		SaveBoard(400, 0, 10, 10);
+		// A level recorded past the last image lights what there is.
+		ES2.Save(new[] { -1, -1, -1, -1, -1, 11 }, "save.es?tag=unlocks");
 		Start();
+		Assert.DoesNotContain("Exception", log.ToString());
 		Do("left");
 		Assert.StartsWith("11", Row(0));
 		Assert.True(Shown("21stLabel"));
@@ -333,10 +343,13 @@ public class GameTests : IDisposable
 	[Fact]
 	public void AdsWithoutServerUseAdMobAndStopAfterNoAds()
 	{
-		Start();
+		// Off Android only the iOS AdMob units are read.
+		Start(() => AdManager.instance.admobBanner = AdManager.instance.admobInterstitial = string.Empty);
 		Assert.False(Shown("Title"));
 		Do("AdManager.ShowAdMobBanner false");
 		Assert.True(Shown("Title"));
+		Do("AdManager.ShowAd");
+		Assert.Contains("[ads] admob interstitial shown", log.ToString());
 		Do("AdManager.ForceShowAd");
 		Assert.Equal(1, AdManager.instance.GetViewedCount());
 		Do("Purchase.BuyNoAds");
