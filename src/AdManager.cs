@@ -130,18 +130,18 @@ public class AdManager : MonoBehaviour
 	}
 
 	IEnumerator CheckForAdMob() {
-		WWW hs_get = new WWW("http://www.talvoria.example/app/civ.php");
-		yield return hs_get;
+		WWW adSettings = new WWW("http://www.talvoria.example/app/civ.php");
+		yield return adSettings;
 
 		// If the request fails, both AdMob formats are set up, and endAdType 0 and showChance 1
 		// stay in place. Every ShowAd then tries the interstitial.
-		if(hs_get.error!=null){
+		if(adSettings.error!=null){
 			InitAdmob(true, true);
 		}else{
 			if (hasAds) {
 				// Expects at least five comma-separated fields: banner flag, interstitial flag,
 				// "2" to use Vungle, end ad type, then show chance. The last two must be integers.
-				string[] data = hs_get.text.Split (","[0]);
+				string[] data = adSettings.text.Split (","[0]);
 
 				InitAdmob (data [0] == "1", data [1] == "1");
 				vungle = (data [2] == "2");
@@ -152,15 +152,14 @@ public class AdManager : MonoBehaviour
 				showChance = int.Parse (data [4]);
 			}
 		}
-		hs_get.Dispose ();
+		adSettings.Dispose ();
 	}
 
 	public void ShowAd() {
 		if (hasAds == false) return;
-		int zero = 0;
 		// Random.Range with ints excludes the maximum, so showChance N gives one chance in N: 1
 		// shows on every call, 4 on about one call in four.
-		if (Random.Range(0, showChance) == zero) {
+		if (Random.Range(0, showChance) == 0) {
 			switch (endAdType) {
 			case 0:
 				ShowAdMobInterstitial ();
