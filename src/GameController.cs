@@ -1282,11 +1282,11 @@ public class GameController : MonoBehaviour {
 
             currentTile.VanishTo(nextPos, currentSet + currentTile.level, current, next, currentTile.level * 5);
 
-            int score = int.Parse(highBubble.text);
-            highBubble.text = (score + 1).ToString();
+            int bubbleCount = int.Parse(highBubble.text);
+            highBubble.text = (bubbleCount + 1).ToString();
             // The star gets more opaque with each count. For example a count of 5 gives alpha
             // 0.235 + 5 * 0.04 = 0.435.
-            starColor.a = 0.235f + (score + 1) * 0.04f;
+            starColor.a = 0.235f + (bubbleCount + 1) * 0.04f;
             highBubbleObjImg.color = starColor;
         }
 
@@ -1657,7 +1657,7 @@ public class GameController : MonoBehaviour {
                 {
                     activeTiles++;
                     int x = i % cols;
-                    int y = Mathf.FloorToInt((float)i / (float)cols);
+                    int y = Mathf.FloorToInt((float)i / cols);
 
                     GameObject obj = FastPoolManager.GetPool(currentSet + map[i]).FastInstantiate();
                     obj.transform.position = IsoGrid.GetIsoWorldPositionFromGridPosition(x, y, 1, 1);
