@@ -15,7 +15,6 @@ public class ColorChanger : MonoBehaviour {
 	}
 	
 	IEnumerator Coloring() {
-		int steps = 0;
 		while (true) {
 			if (photoFilter.density >= 1f) {
 				photoFilter.density = 1f;
@@ -26,7 +25,6 @@ public class ColorChanger : MonoBehaviour {
 			}
 			// Steps 0.005 every 0.4 s, so a full sweep from 0 to 1 takes 200 steps, or 80 seconds.
 			photoFilter.density += .005f * dir;
-			steps++;
 			yield return new WaitForSeconds (.4f);
 		}
 	}

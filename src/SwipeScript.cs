@@ -44,8 +44,6 @@ public class SwipeScript : MonoBehaviour
                         // touch never counts.
                         if (isSwipe && gestureTime < maxSwipeTime && gestureDist > minSwipeDist)
                         {
-                            Vector2 swipeDirection = touch.position - fingerStartPos;
-                            Vector2 swipeDirectionNormalized = Vector2.zero;
                             // x and y are swapped, so Atan2 measures clockwise from up. After the
                             // 45° shift, a straight swipe up lands at 315, right at 45, down at
                             // 135 and left at 225.

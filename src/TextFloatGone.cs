@@ -18,7 +18,7 @@ public class TextFloatGone : MonoBehaviour
     {
         // Pooled objects come back faded, so the colour is restored before reuse.
         text.color = startColor;
-        text.text = (num).ToString();
+        text.text = num.ToString();
         destination = transform.position;
         destination.y += moveAmountY;
         StartCoroutine("MoveUp");
